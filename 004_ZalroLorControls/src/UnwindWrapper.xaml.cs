@@ -1,0 +1,204 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel;
+
+namespace ZalroLor.Controls
+{
+    /// <summary>
+    /// 解绕包装体
+    /// </summary>
+    public class UnwindWrapperBase : UserControl
+    {
+        #region 属性
+
+        /// <summary>
+        /// 方向
+        /// </summary>
+        public static readonly DependencyProperty OrientationProperty =
+            DependencyProperty.RegisterAttached("Orientation", typeof(Orientation), typeof(UnwindWrapperBase), new PropertyMetadata(Orientation.Horizontal));
+        /// <summary>
+        /// 局部方向
+        /// </summary>
+        public static readonly DependencyProperty LocalDirectionProperty =
+            DependencyProperty.RegisterAttached("LocalDirection", typeof(FlowDirection), typeof(UnwindWrapperBase), new PropertyMetadata(FlowDirection.LeftToRight));
+        /// <summary>
+        /// 是否打开解绕
+        /// </summary>
+        public static readonly DependencyProperty IsUnWindProperty =
+            DependencyProperty.RegisterAttached("IsUnWind", typeof(bool), typeof(UnwindWrapperBase), new PropertyMetadata(false));
+
+        /// <summary>
+        /// 头部高度
+        /// </summary>
+        public static readonly DependencyProperty HeaderHeightProperty =
+            DependencyProperty.RegisterAttached(
+                    "HeaderHeight",
+                    typeof(int),
+                    typeof(UnwindWrapperBase),
+                    new PropertyMetadata(20)
+                    );
+        
+
+        /// <summary>
+        /// _XmalValues raises no change notification, so bindings against it see the values present
+        /// when they read them.
+        /// </summary>
+        internal _XmalValues XmalValues
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// 头部高度
+        /// </summary>
+        public int HeaderHeight
+        {
+            get { return (int)GetValue(HeaderHeightProperty); }
+            set { SetValue(HeaderHeightProperty, value); }
+        }
+
+        /// <summary>
+        /// 是否打开解绕
+        /// </summary>
+        public bool IsUnWind
+        {
+            get { return (bool)GetValue(IsUnWindProperty); }
+            set { SetValue(IsUnWindProperty, value); }
+        }
+        /// <summary>
+        /// 布局方向
+        /// </summary>
+        public FlowDirection LocalDirection
+        {
+            get { return (FlowDirection)GetValue(LocalDirectionProperty); }
+            set { SetValue(LocalDirectionProperty, value); }
+        }
+        /// <summary>
+        /// 方向
+        /// </summary>
+        public Orientation Orientation
+        {
+            get { return (Orientation)GetValue(OrientationProperty); }
+            set { SetValue(OrientationProperty, value); }
+        }
+        static UnwindWrapperBase()
+        {
+            // The base class looks up a theme style keyed by its own type. UnwindWrapper sets its
+            // Template directly in XAML.
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(
+                typeof(UnwindWrapperBase),
+                                           new FrameworkPropertyMetadata(typeof(UnwindWrapperBase)));
+        }
+        #endregion
+        public UnwindWrapperBase()
+        {
+            // Starting values match the property defaults, Horizontal and LeftToRight, since the
+            // handlers below run only on a change.
+            XmalValues = new _XmalValues()
+            {
+                LocalDirectionValue = 1,
+                Orientation_Horizontal = 1,
+                Orientation_Vertical = 0
+            };
+            //方向改变的时候！
+            DependencyPropertyDescriptor orientationDescriptor =
+               DependencyPropertyDescriptor.FromProperty(OrientationProperty, typeof(UnwindWrapperBase));
+
+            // Handlers are attached per instance through the property descriptor, so each wrapper
+            // keeps its own values in step.
+            orientationDescriptor.AddValueChanged
+                (this,
+                (sender,e) =>
+                {
+                    // Orientation.Horizontal is 0 in the WPF enum. Horizontal gives 1 and 0,
+                    // Vertical gives 0 and 1, and the two values always sum to 1.
+                    XmalValues.Orientation_Horizontal 
+                    = (int)this.Orientation == 0 ? (1) : (0);
+                    
+                    XmalValues.Orientation_Vertical
+                    = (this.Orientation == Orientation.Vertical) ? (1) : (0);
+                }
+                );
+            //方向改变的时候！
+            DependencyPropertyDescriptor localDirectionDescriptor =
+                DependencyPropertyDescriptor.FromProperty(LocalDirectionProperty, typeof(UnwindWrapperBase));
+            localDirectionDescriptor.AddValueChanged
+                (this,
+                (sender, e) =>
+                {
+                    // FlowDirection.LeftToRight is 0, so it maps to 1, and RightToLeft maps to -1.
+                    XmalValues.LocalDirectionValue = (int)this.LocalDirection == 0 ? (1) : (-1);
+                }
+                );
+        }
+
+        #region 自定义内容
+        /// <summary>
+        /// 界面UI数据
+        /// </summary>
+        internal class _XmalValues
+        {
+            public double LocalDirectionValue
+            {
+                get;
+                set;
+            }
+            public double Orientation_Horizontal
+            {
+                get;
+                set;
+            }
+            public double Orientation_Vertical
+            {
+                get;
+                set;
+            }
+        }
+
+        #endregion
+    }
+    /// <summary>
+    /// 解绕包装体
+    /// </summary>
+    public partial class UnwindWrapper : UnwindWrapperBase
+    {
+        public UnwindWrapper()
+        {
+            InitializeComponent();
+        }
+
+        private void UserControl_Initialized(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// view loaded
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+          
+        }
+
+        /// <summary>
+        /// Bindings in the template that name TemplatedParent are unaffected. Other bindings under
+        /// the root resolve against XmalValues.
+        /// </summary>
+        private void style_root_Loaded(object sender, RoutedEventArgs e)
+        {
+            (sender as FrameworkElement).DataContext = XmalValues;
+        }
+        #region 解绕
+   
+        private void unwid_bt_Checked(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void unwid_bt_Unchecked(object sender, RoutedEventArgs e)
+        {
+        }
+        #endregion
+    }
+}
