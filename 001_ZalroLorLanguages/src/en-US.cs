@@ -5,6 +5,8 @@ using System.Windows;
 
 #endregion
 
+[assembly: ZalroLor.Languages.AssemblyLanguage("English")]
+
 namespace ZalroLor.Languages
 {
     /// <summary>

@@ -176,13 +176,40 @@ namespace ZalroLor.Controls
 
         public void ReLoader(bool reLoaderAll = false)
         {
-
+            // Drops the cached gallery of this folder (or of every folder), so that showing the
+            // folder again below, and later the others, loads it from the disk.
+            foreach (var key in _cacheDictionary.Keys.ToArray())
+            {
+                if (reLoaderAll || Directory.Exists(ImageDirectory) && Path.GetFullPath(key) == Path.GetFullPath(ImageDirectory))
+                {
+                    _cacheDictionary.Remove(key);
+                }
+            }
+            ImagesDirectoryPropertyChanged(this, EventArgs.Empty);
         }
 
 
         public void ReLoader(string[] searchPaths)
         {
-
+            foreach (var path in searchPaths)
+            {
+                var imgInfo = GetImageInfo(path);
+                if (imgInfo != null)
+                {
+                    if (File.Exists(path))
+                    {
+                        ReLoadImage(imgInfo);
+                    }
+                    else
+                    {
+                        RemoveImage(imgInfo);
+                    }
+                }
+                else if (File.Exists(path) && ExistExtension(Path.GetExtension(path)))
+                {
+                    AddImage(new ImageInfoEx(path));
+                }
+            }
         }
 
 
@@ -657,10 +684,10 @@ namespace ZalroLor.Controls
             {
                 return;
             }
+            var fullPath = Path.GetFullPath(ImageDirectory);
+            CreateThumbnailCacheDirectory(fullPath);
             if (CacheEnable)
             {
-                var fullPath = Path.GetFullPath(ImageDirectory);
-
                 string fullPath1 = string.Empty;
                 foreach (var item in _cacheDictionary.Keys)
                 {
@@ -675,7 +702,6 @@ namespace ZalroLor.Controls
                 if (string.IsNullOrWhiteSpace(fullPath1))
                 {
                     ImageGallery = new ObservableCollection<DateGroupImageInfo>();
-                    CreateThumbnailCacheDirectory(fullPath);
                     LoadImageDirectory();
                     _cacheDictionary.Add(ImageDirectory, ImageGallery);
                 }
