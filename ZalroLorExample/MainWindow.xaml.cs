@@ -24,6 +24,7 @@ namespace ZalroLorExample
             if (args.Length > 0)
             {
                 Gallery.ImageDirectory = args[0];
+                folderText.Text = args[0];
             }
         }
 
