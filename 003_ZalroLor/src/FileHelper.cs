@@ -61,11 +61,15 @@ namespace ZalroLor.Methods
         /// </summary>
         public static bool SetFileId(string path, long id)
         {
+            if (id == 0)
+            {
+                return false;
+            }
             try
             {
                 using (SafeFileHandle handle = Open(path, GENERIC_READ | GENERIC_WRITE))
                 {
-                    if (handle.IsInvalid || id == 0)
+                    if (handle.IsInvalid)
                     {
                         return false;
                     }

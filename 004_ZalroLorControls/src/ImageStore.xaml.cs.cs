@@ -178,9 +178,14 @@ namespace ZalroLor.Controls
         {
             // Drops the cached gallery of this folder (or of every folder), so that showing the
             // folder again below, and later the others, loads it from the disk.
-            foreach (var key in _cacheDictionary.Keys.ToArray())
+            if (reLoaderAll)
             {
-                if (reLoaderAll || Directory.Exists(ImageDirectory) && Path.GetFullPath(key) == Path.GetFullPath(ImageDirectory))
+                _cacheDictionary.Clear();
+            }
+            else if (Directory.Exists(ImageDirectory))
+            {
+                var fullPath = Path.GetFullPath(ImageDirectory);
+                foreach (var key in _cacheDictionary.Keys.Where(c => Path.GetFullPath(c) == fullPath).ToArray())
                 {
                     _cacheDictionary.Remove(key);
                 }
