@@ -23,17 +23,13 @@ namespace ZalroLor.Dialogs
 
         public Action Callback { get; set; }
 
+        /// <summary>
+        /// What the callback threw, or null; ShowLoading throws it again once the window closes.
+        /// </summary>
+        public Exception CallbackError { get; private set; }
+
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if (this.Owner != null)
-            {
-                this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-            }
-            else
-            {
-                this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
-            }
-            
             this._timer = new DispatcherTimer();
             this._timer.Interval = new TimeSpan(0, 0, 0, 0, 500);
             this._timer.Tick += new EventHandler(Timer_Tick);
@@ -50,10 +46,18 @@ namespace ZalroLor.Dialogs
 
         /// <summary>
         /// Called on the pool thread when the callback finishes, even if it threw, so closing has
-        /// to be marshalled to the UI thread.
+        /// to be marshalled to the UI thread. EndInvoke hands on what the callback threw.
         /// </summary>
         void OnComplate(IAsyncResult ar)
         {
+            try
+            {
+                this.Callback.EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                this.CallbackError = ex;
+            }
             this.Dispatcher.Invoke(new Action(() => {
                 this.Close();
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Threading;
@@ -26,7 +27,7 @@ namespace ZalroLor.Dialogs
 
         /// <summary>
         /// Blocks in ShowDialog until the callback finishes on a pool thread and the window closes
-        /// itself.
+        /// itself, then throws what the callback threw.
         /// </summary>
         public static void ShowLoading(Window owner, Action callback, string loadText = "加载中")
         {
@@ -35,11 +36,16 @@ namespace ZalroLor.Dialogs
             if (WindowMethods.IsValidWindow(owner))
             {
                 windos.Owner = owner;
+                // Set before showing, since the start location is read when the window is placed.
+                windos.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
            
             windos.LoadText = loadText;
             windos.ShowDialog();
-            
+            if (windos.CallbackError != null)
+            {
+                ExceptionDispatchInfo.Capture(windos.CallbackError).Throw();
+            }
         }
 
         private static List<LoadingInfo> listLoadingInfo = new List<LoadingInfo>();
@@ -65,11 +71,14 @@ namespace ZalroLor.Dialogs
             if (WindowMethods.IsValidWindow(owner))
             {
                 loadingInfo.LoadingWindow.Owner = owner;
+                loadingInfo.LoadingWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
             loadingInfo.LoadingWindow.Show();
 
             loadingInfo.LoadingHwnd = ((HwndSource)PresentationSource.FromVisual(loadingInfo.LoadingWindow)).Handle;
-            // Entries are never removed, so earlier indexes stay valid and the list only grows.
+            // Entries are never removed, so earlier indexes stay valid; a closed window's entry lets
+            // go of the window.
+            loadingInfo.LoadingWindow.Closed += (s, e) => loadingInfo.LoadingWindow = null;
             listLoadingInfo.Add(loadingInfo);
 
             Thread.Sleep(100);
@@ -88,7 +97,7 @@ namespace ZalroLor.Dialogs
             {
                 int index = (int)identifiler;
 
-                listLoadingInfo.ElementAt(index).LoadingWindow.Close();
+                listLoadingInfo.ElementAt(index).LoadingWindow?.Close();
             }
             catch(Exception ex)
             {

@@ -14,6 +14,9 @@ namespace ZalroLor.Dialogs
         [DllImport("user32", EntryPoint = "SetWindowLong")]
         static extern uint SetWindowLong(IntPtr hwnd, int nIndex, int NewLong);
 
+        [DllImport("user32", EntryPoint = "GetWindowLong")]
+        static extern int GetWindowLong(IntPtr hwnd, int nIndex);
+
         public MessageBoxResult MsgBoxResult { get; protected set; }
 
         private MsgBoxInfomation MsgBoxInfo { get; set; }
@@ -26,15 +29,15 @@ namespace ZalroLor.Dialogs
         }
 
         /// <summary>
-        /// Only OK-only boxes get this extended window style. The handle exists from this point on,
-        /// which is why it is set here and not in the constructor.
+        /// Only OK-only boxes get this extended window style, added to the ones they have. The
+        /// handle exists from this point on, which is why it is set here and not in the constructor.
         /// </summary>
         protected override void OnSourceInitialized(EventArgs e)
         {
             if (MsgBoxInfo != null && MsgBoxInfo.Button == MessageBoxButton.OK)
             {
                 IntPtr hw = new WindowInteropHelper(this).Handle;
-                SetWindowLong(hw, -20, 0x20);
+                SetWindowLong(hw, -20, GetWindowLong(hw, -20) | 0x20);
             }
 
             base.OnSourceInitialized(e);

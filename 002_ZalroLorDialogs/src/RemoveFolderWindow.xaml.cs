@@ -369,7 +369,7 @@ namespace ZalroLor.Dialogs
 
         private void CopyFile(FilePathInfo fpInfo)
         {
-            if (fpInfo.Attributes == FileAttributes.Directory)
+            if ((fpInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
             {
                 // Folders are only created, never moved, even when MoveOrCopy is true.
                 this.CreateDirectory(fpInfo.Target, new DirectoryInfo(fpInfo.Source));
