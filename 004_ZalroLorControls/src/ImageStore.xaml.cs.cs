@@ -14,6 +14,8 @@ using ZalroLor.Controls.Properties;
 using ZalroLor.Methods;
 using System.Drawing.Imaging;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Collections.Concurrent;
 
 namespace ZalroLor.Controls
 {
@@ -48,9 +50,9 @@ namespace ZalroLor.Controls
 
 
         /// <summary>
-        /// Shared by Created and Changed for the one-second window.
+        /// Shared by Created and Changed for the one-second window, kept per file path.
         /// </summary>
-        private DateTime lastFileNameChangedTime;
+        private ConcurrentDictionary<string, DateTime> lastFileNameChangedTime = new ConcurrentDictionary<string, DateTime>();
 
         /// <summary>
         /// Keyed by the directory string as it was set, and filled only when CacheEnable is true.
@@ -248,6 +250,18 @@ namespace ZalroLor.Controls
             ImageGallery = null;
             _cacheDirPath = "";
             _fileWatcher.EnableRaisingEvents = false;
+            lastFileNameChangedTime.Clear();
+            // The selection belongs to the gallery shown. The check boxes of a cached gallery add
+            // its selected images again when it is shown.
+            if (_imagesSelected.Count > 0)
+            {
+                var unSelected = _imagesSelected.ToArray();
+                _imagesSelected.Clear();
+                if (SelectionChanged != null)
+                {
+                    SelectionChanged(this, new SelectionChangedEventArgs(Selector.SelectionChangedEvent, unSelected, new ImageInfo[0]));
+                }
+            }
         }
 
         private void Dispose()
@@ -256,6 +270,10 @@ namespace ZalroLor.Controls
             // Events are switched off before the watcher is disposed.
             _fileWatcher.EnableRaisingEvents = false;
             _fileWatcher.Dispose();
+            // The descriptors hold this control through its handlers until they are removed.
+            DependencyPropertyDescriptor.FromProperty(ImageDirectoryProperty, typeof(ImageStore)).RemoveValueChanged(this, ImagesDirectoryPropertyChanged);
+            DependencyPropertyDescriptor.FromProperty(DirectorySearchOptionProperty, typeof(ImageStore)).RemoveValueChanged(this, DirectorySearchOptionPropertyChanged);
+            DependencyPropertyDescriptor.FromProperty(ImageTypeFilterProperty, typeof(ImageStore)).RemoveValueChanged(this, ImageTypeFilterPropertyChanged);
         }
 
         private void LoadImageDirectory()
@@ -293,19 +311,29 @@ namespace ZalroLor.Controls
                 }
 
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                // A folder or file that cannot be read leaves the gallery partial or empty, and
+                // the host is told.
+                if (ImageDirectoryErrored != null)
+                {
+                    ImageDirectoryErrored(this, new ErrorEventArgs(ex));
+                }
             }
         }
 
         /// <summary>
         /// Cache files are named by the source's file name only. An empty result means regenerate,
-        /// and it is also returned on any error.
+        /// and it is also returned with no cache folder and on any error.
         /// </summary>
         private string GetThumbnailCachePath(string fileFullPath)
         {
             try
             {
+                if (string.IsNullOrEmpty(_cacheDirPath))
+                {
+                    return "";
+                }
                 string fileName = Path.GetFileName(fileFullPath);
                 string cacheFullPath = Path.Combine(_cacheDirPath, fileName);
                 DateTime sourceFileWriteTime = File.GetLastWriteTime(fileFullPath);
@@ -618,17 +646,18 @@ namespace ZalroLor.Controls
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // Loaded can fire more than once; the flag subscribes to the window's Closing only on
+            // Loaded can fire more than once; the flag subscribes to the window's Closed only on
             // the first.
             if (!_isOnces)
             {
-                Window.GetWindow(this).Closing += ImageStore_Closing;
+                Window.GetWindow(this).Closed += ImageStore_Closing;
                 _isOnces = true;
             }
         }
 
-        private void ImageStore_Closing(object sender, CancelEventArgs e)
+        private void ImageStore_Closing(object sender, EventArgs e)
         {
+            // Runs once the window has closed, so a cancelled close leaves the control working.
             Dispose();
         }
 
@@ -778,7 +807,12 @@ namespace ZalroLor.Controls
             {
                 BitmapSource thumbnail = ImageHelper.GetThumbnail(imgInfo.FullName, size);
                 FileInfo fi = new FileInfo(imgInfo.FullName);
-                ImageHelper.Save(Path.Combine(_cacheDirPath, fi.Name), fi, thumbnail, ImageFormat.Jpeg);
+                // With no cache folder (the folder's id could not be read) nothing is saved, since
+                // a bare file name would land in the working folder.
+                if (!string.IsNullOrEmpty(_cacheDirPath))
+                {
+                    ImageHelper.Save(Path.Combine(_cacheDirPath, fi.Name), fi, thumbnail, ImageFormat.Jpeg);
+                }
                 return thumbnail;
             }
             return ImageHelper.LoadImage(thumbnailPath, false);
@@ -854,25 +888,26 @@ namespace ZalroLor.Controls
             }));
         }
 
-        private void fileWatcher_Changed(object sender, FileSystemEventArgs e)
+        private async void fileWatcher_Changed(object sender, FileSystemEventArgs e)
         {
             if (!ExistExtension(Path.GetExtension(e.Name)))
             {
                 return;
             }
 
-            // A single save can raise several Changed events. Only the first one in any one-second
-            // window is handled, and Created also sets this time, so Changed events that follow a
-            // new file inside that second are dropped too.
-            if (DateTime.Now - lastFileNameChangedTime <= TimeSpan.FromSeconds(1))
+            // A single save can raise several Changed events. Only the first one for a file in any
+            // one-second window is handled, and Created also sets this time, so Changed events that
+            // follow a new file inside that second are dropped too.
+            DateTime lastTime;
+            if (lastFileNameChangedTime.TryGetValue(e.FullPath, out lastTime) && DateTime.Now - lastTime <= TimeSpan.FromSeconds(1))
             {
                 return;
             }
-            // The pause blocks the watcher's callback thread, not the UI thread, and the time is
-            // stamped after it. Example: handled at 0.0 s, stamped at 0.3 s; a Changed at 1.0 s
-            // gives 0.7 s ≤ 1 s and is dropped.
-            Thread.Sleep(300);
-            lastFileNameChangedTime = DateTime.Now;
+            // The time is stamped when the event is handled, then the pause is awaited, so the
+            // watcher's callback thread is not held and its buffer does not overflow. Example:
+            // handled at 0.0 s; a Changed at 1.0 s gives 1.0 s ≤ 1 s and is dropped.
+            lastFileNameChangedTime[e.FullPath] = DateTime.Now;
+            await Task.Delay(300);
 
             Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -884,14 +919,17 @@ namespace ZalroLor.Controls
             }));
         }
 
-        private void fileWatcher_Created(object sender, FileSystemEventArgs e)
+        private async void fileWatcher_Created(object sender, FileSystemEventArgs e)
         {
-            Thread.Sleep(300);
+            // Awaited, not slept, so the watcher's callback thread is not held. The time is also
+            // stamped before the pause, so the new file's Changed events during it are dropped.
+            lastFileNameChangedTime[e.FullPath] = DateTime.Now;
+            await Task.Delay(300);
             if (!ExistExtension(Path.GetExtension(e.Name)))
             {
                 return;
             }
-            lastFileNameChangedTime = DateTime.Now;
+            lastFileNameChangedTime[e.FullPath] = DateTime.Now;
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 AddImage(new ImageInfoEx(e.FullPath));

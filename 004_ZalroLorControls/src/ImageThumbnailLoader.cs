@@ -88,12 +88,16 @@ namespace ZalroLor.Controls
         public void Add(ImageInfo imgInfo)
         {
             // Items still queued or loading are skipped. An item whose load has finished may be
-            // queued again.
-            if (!(Contains(imgInfo)))
+            // queued again. The queue and lists are shared with the load threads, so each use
+            // holds the queue's lock.
+            lock (stacks)
             {
-                stacks.Enqueue(imgInfo);
-                loadering.Add(imgInfo);
-                history.Add(imgInfo);
+                if (!(Contains(imgInfo)))
+                {
+                    stacks.Enqueue(imgInfo);
+                    loadering.Add(imgInfo);
+                    history.Add(imgInfo);
+                }
             }
         }
         /// <summary>
@@ -103,7 +107,10 @@ namespace ZalroLor.Controls
         /// <returns></returns>
         public bool Contains(ImageInfo imgInfoEx)
         {
-            return loadering.Contains(imgInfoEx);
+            lock (stacks)
+            {
+                return loadering.Contains(imgInfoEx);
+            }
         }
         /// <summary>
         /// 是否停止
@@ -154,7 +161,11 @@ namespace ZalroLor.Controls
                         if (downWorkers[i] == null)
                         {
                             flag = true;
-                            ImageInfo value = this.stacks.Dequeue();
+                            ImageInfo value;
+                            lock (stacks)
+                            {
+                                value = this.stacks.Dequeue();
+                            }
                             downWorkers[i] = new Thread(obj =>
                             {
                                 // Failures while loading go to LoadError with the queued item as
@@ -183,7 +194,7 @@ namespace ZalroLor.Controls
                                 }
                                 catch (ThreadAbortException ex) { if (LoadError != null) LoadError(value, new ErrorEventArgs(ex)); }
                                 catch (Exception ex) { if (LoadError != null) LoadError(value, new ErrorEventArgs(ex)); }
-                                finally { loadering.Remove(value); preClear(); }
+                                finally { lock (stacks) { loadering.Remove(value); } preClear(); }
                             });
                             downWorkers[i].Name = "ImageThumbnailLoader" + i;
                             // Background threads do not keep the process alive on exit.

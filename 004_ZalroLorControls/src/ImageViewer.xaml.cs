@@ -45,10 +45,10 @@ namespace ZalroLor.Controls
             {
                 return newvalue;
             }
-            // Clamps to the list. With 3 images, 5 becomes 2 and -1 becomes 0, and an empty list
-            // gives -1. ImagesSource must be set, since its Count is read.
+            // Clamps to the list. With 3 images, 5 becomes 2 and -1 becomes 0, and an empty or
+            // null list gives -1.
             int result = (int)baseValue;
-            if (image.ImagesSource.Count > 0)
+            if (image.ImagesSource != null && image.ImagesSource.Count > 0)
             {
                 if (result >= image.ImagesSource.Count)
                 {
@@ -207,20 +207,20 @@ namespace ZalroLor.Controls
                       ImagesSourceProperty,
                       typeof(ImageViewer)
                     );
-            // Runs only when a new list is assigned, not when its contents change. The cache is
-            // rebuilt with one ImageInfoEx per source item in the same order, so indexes in both
-            // lists match.
+            // Runs when a new list is assigned, and from XamlImageViewer when its length has
+            // changed. The cache is rebuilt with one ImageInfoEx per source item in the same
+            // order, so indexes in both lists match; a null list gives an empty cache.
             imageDescriptor.AddValueChanged
                 (
                   this,
-                  (senderr, ee) =>
+                  imagesSourceChanged = (senderr, ee) =>
                   {
                       if (cacheImages != null)
                       {
                           cacheImages = null;
                       }
                       cacheImages =
-                          ImagesSource.Select
+                          (ImagesSource ?? new ImageInfo[0]).Select
                           (
                             s => new ImageInfoEx(s)
                             {
@@ -237,6 +237,8 @@ namespace ZalroLor.Controls
                                 }
                             }
                           ).ToList();
+                      // Re-clamps the index to the new list and shows its image and buttons.
+                      CoerceValue(ViewerIndexProperty);
                   }
                 );
             //值更新
@@ -249,7 +251,7 @@ namespace ZalroLor.Controls
             indexDescriptor.AddValueChanged
                 (
                   this,
-                  (senderr, ee) =>
+                  viewerIndexChanged = (senderr, ee) =>
                   {
                       // Ignores the marker step, so the view refreshes only for the real index.
                       if (ViewerIndex == int.MaxValue)
@@ -271,11 +273,11 @@ namespace ZalroLor.Controls
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded can fire each time the control re-enters the tree, so the flag keeps the
-            // Closing handler from being added more than once. The control must be hosted in a
+            // Closed handler from being added more than once. The control must be hosted in a
             // Window.
             if (!(IsOnces))
             {
-                Window.GetWindow(this).Closing += ImageStore_Closing;
+                Window.GetWindow(this).Closed += ImageStore_Closing;
                 IsOnces = true;
             }
         }
@@ -285,13 +287,21 @@ namespace ZalroLor.Controls
         /// 加载器
         /// </summary>
         internal ImageThumbnailLoader imgaeLoader;
+        /// <summary>
+        /// Value-changed handlers added in Initialized; the descriptors hold this control through
+        /// them until they are removed.
+        /// </summary>
+        private EventHandler imagesSourceChanged, viewerIndexChanged;
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ImageStore_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void ImageStore_Closing(object sender, EventArgs e)
         {
+            // Runs once the window has closed, so a cancelled close leaves the loader running.
             // Stops the dispatch loop, so IsStop turns true and a later Initialized builds a new
             // loader.
             imgaeLoader.Dispose();
+            DependencyPropertyDescriptor.FromProperty(ImagesSourceProperty, typeof(ImageViewer)).RemoveValueChanged(this, imagesSourceChanged);
+            DependencyPropertyDescriptor.FromProperty(ViewerIndexProperty, typeof(ImageViewer)).RemoveValueChanged(this, viewerIndexChanged);
         } 
         #endregion
 
@@ -318,7 +328,7 @@ namespace ZalroLor.Controls
                 // item.
                 DeleteCollectionChanged.Invoke
                 //以前 select的项 被删除了
-                (this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, imgInfo, (null)));
+                (this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (null), imgInfo));
             }
         }
         /// <param name="sender"></param>
@@ -345,7 +355,7 @@ namespace ZalroLor.Controls
             // Delete is enabled whenever there is an image. The step buttons follow the already
             // coerced index, so only the first and last positions disable one of them.
             XamlValues.IsCanDelete = true;
-            if (ImagesSource.Count <= 0)
+            if (ImagesSource == null || ImagesSource.Count <= 0)
             {
                 XamlValues.IsCanDelete = false;
                 XamlValues.IsCanFroe = false;
@@ -377,10 +387,17 @@ namespace ZalroLor.Controls
         /// </summary>
         private void XamlImageViewer()
         {
-            if (ImagesSource.Count > 0)
+            if (ImagesSource != null && ImagesSource.Count > 0)
             {
-                // An index outside the list leaves the previous image shown. An empty list clears
-                // it.
+                // A list set before Initialized has no cache yet, and items added to or removed
+                // from the list after it was assigned leave the cache of another length, so it is
+                // built again first.
+                if (this.cacheImages == null || this.cacheImages.Count != this.ImagesSource.Count)
+                {
+                    imagesSourceChanged(this, EventArgs.Empty);
+                }
+                // An index outside the list leaves the previous image shown. An empty or null list
+                // clears it.
                 if ((this.ViewerIndex >= 0) && (this.ViewerIndex < this.ImagesSource.Count))
                 {
                     XamlValues.CurrentImage = this.cacheImages[this.ViewerIndex];

@@ -41,8 +41,8 @@ namespace ZalroLor.Controls
         
 
         /// <summary>
-        /// _XmalValues raises no change notification, so bindings against it see the values present
-        /// when they read them.
+        /// The Orientation and LocalDirection handlers tell the bindings against it when they change
+        /// its values.
         /// </summary>
         internal _XmalValues XmalValues
         {
@@ -104,12 +104,13 @@ namespace ZalroLor.Controls
             //方向改变的时候！
             DependencyPropertyDescriptor orientationDescriptor =
                DependencyPropertyDescriptor.FromProperty(OrientationProperty, typeof(UnwindWrapperBase));
+            EventHandler orientationChanged, localDirectionChanged;
 
             // Handlers are attached per instance through the property descriptor, so each wrapper
             // keeps its own values in step.
             orientationDescriptor.AddValueChanged
                 (this,
-                (sender,e) =>
+                orientationChanged = (sender,e) =>
                 {
                     // Orientation.Horizontal is 0 in the WPF enum. Horizontal gives 1 and 0,
                     // Vertical gives 0 and 1, and the two values always sum to 1.
@@ -118,6 +119,8 @@ namespace ZalroLor.Controls
                     
                     XmalValues.Orientation_Vertical
                     = (this.Orientation == Orientation.Vertical) ? (1) : (0);
+                    XmalValues.OnPropertyChanged("Orientation_Horizontal");
+                    XmalValues.OnPropertyChanged("Orientation_Vertical");
                 }
                 );
             //方向改变的时候！
@@ -125,20 +128,47 @@ namespace ZalroLor.Controls
                 DependencyPropertyDescriptor.FromProperty(LocalDirectionProperty, typeof(UnwindWrapperBase));
             localDirectionDescriptor.AddValueChanged
                 (this,
-                (sender, e) =>
+                localDirectionChanged = (sender, e) =>
                 {
                     // FlowDirection.LeftToRight is 0, so it maps to 1, and RightToLeft maps to -1.
                     XmalValues.LocalDirectionValue = (int)this.LocalDirection == 0 ? (1) : (-1);
+                    XmalValues.OnPropertyChanged("LocalDirectionValue");
                 }
                 );
+            // The descriptors hold the wrapper through these handlers, so they are let go while it
+            // is out of the tree; back in it, they are added again and run once to catch up.
+            Unloaded += (sender, e) =>
+            {
+                orientationDescriptor.RemoveValueChanged(this, orientationChanged);
+                localDirectionDescriptor.RemoveValueChanged(this, localDirectionChanged);
+            };
+            Loaded += (sender, e) =>
+            {
+                orientationDescriptor.RemoveValueChanged(this, orientationChanged);
+                localDirectionDescriptor.RemoveValueChanged(this, localDirectionChanged);
+                orientationDescriptor.AddValueChanged(this, orientationChanged);
+                localDirectionDescriptor.AddValueChanged(this, localDirectionChanged);
+                orientationChanged(this, EventArgs.Empty);
+                localDirectionChanged(this, EventArgs.Empty);
+            };
         }
 
         #region 自定义内容
         /// <summary>
         /// 界面UI数据
         /// </summary>
-        internal class _XmalValues
+        internal class _XmalValues : INotifyPropertyChanged
         {
+            public event PropertyChangedEventHandler PropertyChanged;
+
+            public void OnPropertyChanged(string propertyName)
+            {
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                }
+            }
+
             public double LocalDirectionValue
             {
                 get;
