@@ -98,15 +98,15 @@ namespace ZalroLor
 
         public static bool SetLANServer(ClientInfo remoteServerInfo)
         {
-            // Values go into the query string unescaped, so '&', '=' or spaces inside them change
-            // how the service splits the request.
+            // Values are escaped for the query string, so '&', '=' or spaces inside them reach the
+            // service as they are; a null value is sent empty.
             string url = string.Format(
                 ApiUri + "?HDKey={0}&LANIP={1}&LANPort={2}&ServiceName={3}&ComputerName={4}", 
-                remoteServerInfo.HDKEY, 
-                remoteServerInfo.LANIP,
-                remoteServerInfo.LANPort, 
-                remoteServerInfo.AppName, 
-                remoteServerInfo.ComputerName
+                WebUtility.UrlEncode(remoteServerInfo.HDKEY), 
+                WebUtility.UrlEncode(remoteServerInfo.LANIP),
+                WebUtility.UrlEncode(remoteServerInfo.LANPort), 
+                WebUtility.UrlEncode(remoteServerInfo.AppName), 
+                WebUtility.UrlEncode(remoteServerInfo.ComputerName)
                 );
             
             string line;
@@ -220,23 +220,27 @@ namespace ZalroLor
 
                 foreach (ManagementObject mo in moc)
                 {
-                    // Only the first IP-enabled adapter is reported; if none is enabled the result
-                    // keeps null fields and LANPort "0".
-                    if ((bool)mo["IPEnabled"])
+                    using (mo)
                     {
-                        // The MAC address with colons removed, e.g. "00:1A:2B:3C:4D:5E" becomes
-                        // "001A2B3C4D5E".
-                        ret.HDKEY = mo["MacAddress"].ToString().Trim().Replace(":", "");
-                        // The first address in the list is taken, which may be IPv4 or IPv6
-                        // depending on adapter order.
-                        ret.LANIP = (mo["IPAddress"] as string[])[0];
-                        ret.ComputerName = mo["DNSHostName"].ToString();
-                        ret.LANPort = "0";
-                        break;
+                        // Only the first IP-enabled adapter is reported; if none is enabled the
+                        // result keeps null fields and LANPort "0".
+                        if ((bool)mo["IPEnabled"])
+                        {
+                            // The MAC address with colons removed, e.g. "00:1A:2B:3C:4D:5E" becomes
+                            // "001A2B3C4D5E".
+                            ret.HDKEY = mo["MacAddress"].ToString().Trim().Replace(":", "");
+                            // The first address in the list is taken, which may be IPv4 or IPv6
+                            // depending on adapter order.
+                            ret.LANIP = (mo["IPAddress"] as string[])[0];
+                            ret.ComputerName = mo["DNSHostName"].ToString();
+                            ret.LANPort = "0";
+                            break;
+                        }
                     }
                 }
-                moc = null;
-                mc = null;
+                // The WMI objects hold COM resources, so they are released here.
+                moc.Dispose();
+                mc.Dispose();
                 ret.AppName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
                 // Strips the debugger host suffix so the reported name matches the plain
                 // executable name.
