@@ -39,13 +39,13 @@ namespace ZalroLor.Controls
         internal static readonly DependencyProperty ImageGalleryProperty = DependencyProperty.RegisterAttached("ImageGallery", typeof(ObservableCollection<DateGroupImageInfo>), typeof(ImageStore), new PropertyMetadata(new ObservableCollection<DateGroupImageInfo>()));
 
         /// <summary>
-        /// Guards the one-time Closing subscription in UserControl_Loaded.
+        /// Guards the one-time Closed subscription in UserControl_Loaded.
         /// </summary>
         private bool _isOnces = false;
         private string _cacheDirPath = "";
         private string[] _extensionFilter = ImageInfo.ImageExtension;
         private ObservableCollection<ImageInfo> _imagesSelected = new ObservableCollection<ImageInfo>();
-        private ImageThumbnailLoader _imgaeLoader;
+        private ImageThumbnailLoader _imageLoader;
         private FileSystemWatcher _fileWatcher = new FileSystemWatcher();
 
 
@@ -237,10 +237,10 @@ namespace ZalroLor.Controls
 
             // A loader is made only when there is none or it has stopped. It loads at 256×256
             // whatever ThumbnailSize is.
-            if (_imgaeLoader == null || _imgaeLoader.IsStop)
+            if (_imageLoader == null || _imageLoader.IsStop)
             {
-                _imgaeLoader = new ImageThumbnailLoader(new Size(256, 256), 5);
-                _imgaeLoader.DefaultLoadingMothed = DefaultLoadingMethod;
+                _imageLoader = new ImageThumbnailLoader(new Size(256, 256), 5);
+                _imageLoader.DefaultLoadingMothed = DefaultLoadingMethod;
             }
         }
 
@@ -266,7 +266,7 @@ namespace ZalroLor.Controls
 
         private void Dispose()
         {
-            _imgaeLoader.Dispose();
+            _imageLoader.Dispose();
             // Events are switched off before the watcher is disposed.
             _fileWatcher.EnableRaisingEvents = false;
             _fileWatcher.Dispose();
@@ -393,7 +393,7 @@ namespace ZalroLor.Controls
 
             // All is used only to visit items. The lambda always returns true, so every
             // ImageInfoEx is set, and nulls and other types are skipped by OfType.
-            var imgs = imgInfo.OfType<ImageInfoEx>().All(c =>
+            imgInfo.OfType<ImageInfoEx>().All(c =>
             {
                 c.IsSelected = isSelected;
                 return true;
@@ -410,7 +410,7 @@ namespace ZalroLor.Controls
         /// <returns></returns>
         private bool IsNullImageGallery()
         {
-            return ImageGallery == null ? true : false;
+            return ImageGallery == null;
 
         }
 
@@ -477,7 +477,7 @@ namespace ZalroLor.Controls
         }
 
         /// <summary>
-        /// 获取与IamgeInfoEx对象对应的影像组
+        /// 获取与ImageInfoEx对象对应的影像组
         /// </summary>
         /// <param name="imgInfoEx"></param>
         /// <returns></returns>
@@ -507,9 +507,9 @@ namespace ZalroLor.Controls
             // means no bitmap is supplied from here.
             imgInfoEx.DefaultThumbnailPredicate = sender =>
             {
-                if (!_imgaeLoader.Contains((ImageInfoEx)sender))
+                if (!_imageLoader.Contains(sender))
                 {
-                    _imgaeLoader.Add((ImageInfoEx)sender);
+                    _imageLoader.Add(sender);
                 }
                 return null;
             };
@@ -596,7 +596,7 @@ namespace ZalroLor.Controls
             foreach (var grps in ImageGallery)
             {
                 // Searches group by group and returns the first match across the whole gallery.
-                ImageInfoEx imgInfoEx = grps.GetIamgeInfo(fullName);
+                ImageInfoEx imgInfoEx = grps.GetImageInfo(fullName);
                 if (imgInfoEx != null)
                 {
                     return imgInfoEx;
@@ -650,12 +650,12 @@ namespace ZalroLor.Controls
             // the first.
             if (!_isOnces)
             {
-                Window.GetWindow(this).Closed += ImageStore_Closing;
+                Window.GetWindow(this).Closed += Window_Closed;
                 _isOnces = true;
             }
         }
 
-        private void ImageStore_Closing(object sender, EventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             // Runs once the window has closed, so a cancelled close leaves the control working.
             Dispose();
@@ -722,18 +722,18 @@ namespace ZalroLor.Controls
             CreateThumbnailCacheDirectory(fullPath);
             if (CacheEnable)
             {
-                string fullPath1 = string.Empty;
+                string cachedKey = string.Empty;
                 foreach (var item in _cacheDictionary.Keys)
                 {
                     // Keys are compared as full paths, so two spellings of one folder share one
                     // entry. The key stored is ImageDirectory as given.
                     if (Path.GetFullPath(item) == fullPath)
                     {
-                        fullPath1 = item;
+                        cachedKey = item;
                         break;
                     }
                 }
-                if (string.IsNullOrWhiteSpace(fullPath1))
+                if (string.IsNullOrWhiteSpace(cachedKey))
                 {
                     ImageGallery = new ObservableCollection<DateGroupImageInfo>();
                     LoadImageDirectory();
@@ -743,7 +743,7 @@ namespace ZalroLor.Controls
                 {
                     // A cached gallery is shown as it is; LoadImageDirectory is not run again for
                     // it.
-                    ImageGallery =  _cacheDictionary[fullPath1];
+                    ImageGallery =  _cacheDictionary[cachedKey];
                 }
 
             }
@@ -972,7 +972,7 @@ namespace ZalroLor.Controls
                 Values = new ObservableCollection<ImageInfoEx>(values);
             }
 
-            public ImageInfoEx GetIamgeInfo(string fullName)
+            public ImageInfoEx GetImageInfo(string fullName)
             {
                 // First exact string match: paths are compared case-sensitively and are not
                 // normalized.

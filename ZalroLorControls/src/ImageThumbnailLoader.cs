@@ -19,13 +19,13 @@ namespace ZalroLor.Controls
         /// </summary>
         private BackgroundWorker allocationWorker = new BackgroundWorker();
         /// <summary>
-        /// 堆栈
+        /// 队列
         /// </summary>
-        private Queue<ImageInfo> stacks = new Queue<ImageInfo>();
+        private Queue<ImageInfo> queue = new Queue<ImageInfo>();
         /// <summary>
         /// 正在处理的项
         /// </summary>
-        private List<ImageInfo> loadering = new List<ImageInfo>();
+        private List<ImageInfo> loading = new List<ImageInfo>();
         private List<ImageInfo> history = new List<ImageInfo>();
         private Thread[] downWorkers;
         /// <summary>
@@ -90,12 +90,12 @@ namespace ZalroLor.Controls
             // Items still queued or loading are skipped. An item whose load has finished may be
             // queued again. The queue and lists are shared with the load threads, so each use
             // holds the queue's lock.
-            lock (stacks)
+            lock (queue)
             {
                 if (!(Contains(imgInfo)))
                 {
-                    stacks.Enqueue(imgInfo);
-                    loadering.Add(imgInfo);
+                    queue.Enqueue(imgInfo);
+                    loading.Add(imgInfo);
                     history.Add(imgInfo);
                 }
             }
@@ -107,9 +107,9 @@ namespace ZalroLor.Controls
         /// <returns></returns>
         public bool Contains(ImageInfo imgInfoEx)
         {
-            lock (stacks)
+            lock (queue)
             {
-                return loadering.Contains(imgInfoEx);
+                return loading.Contains(imgInfoEx);
             }
         }
         /// <summary>
@@ -148,9 +148,9 @@ namespace ZalroLor.Controls
             while (!allocationWorker.CancellationPending)
             {
                 #region 调配
-                if (stacks.Count > 0)
+                if (queue.Count > 0)
                 {
-                    bool flag = false;
+                    bool started = false;
                     for (int i = 0; i < downWorkers.Length; i++)
                     {
                         // A finished thread frees its slot for the next queued item.
@@ -160,16 +160,16 @@ namespace ZalroLor.Controls
                         }
                         if (downWorkers[i] == null)
                         {
-                            flag = true;
+                            started = true;
                             ImageInfo value;
-                            lock (stacks)
+                            lock (queue)
                             {
-                                value = this.stacks.Dequeue();
+                                value = this.queue.Dequeue();
                             }
                             downWorkers[i] = new Thread(obj =>
                             {
                                 // Failures while loading go to LoadError with the queued item as
-                                // sender. The finally drops the item from loadering either way, so
+                                // sender. The finally drops the item from loading either way, so
                                 // Contains turns false and the same item can be added again.
                                 try
                                 {
@@ -194,7 +194,7 @@ namespace ZalroLor.Controls
                                 }
                                 catch (ThreadAbortException ex) { if (LoadError != null) LoadError(value, new ErrorEventArgs(ex)); }
                                 catch (Exception ex) { if (LoadError != null) LoadError(value, new ErrorEventArgs(ex)); }
-                                finally { lock (stacks) { loadering.Remove(value); } preClear(); }
+                                finally { lock (queue) { loading.Remove(value); } preClear(); }
                             });
                             downWorkers[i].Name = "ImageThumbnailLoader" + i;
                             // Background threads do not keep the process alive on exit.
@@ -203,7 +203,7 @@ namespace ZalroLor.Controls
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!started)
                     {
                         Thread.Sleep(100);
                     }

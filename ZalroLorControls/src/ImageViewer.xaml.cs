@@ -47,7 +47,7 @@ namespace ZalroLor.Controls
             }
             // Clamps to the list. With 3 images, 5 becomes 2 and -1 becomes 0, and an empty or
             // null list gives -1.
-            int result = (int)baseValue;
+            int result = newvalue;
             if (image.ImagesSource != null && image.ImagesSource.Count > 0)
             {
                 if (result >= image.ImagesSource.Count)
@@ -170,13 +170,13 @@ namespace ZalroLor.Controls
         {
             // One loader per control, made again if its loop has stopped, as after the window
             // closes. Up to five images load at once.
-            if (imgaeLoader == null || imgaeLoader.IsStop)
+            if (imageLoader == null || imageLoader.IsStop)
             {
-                imgaeLoader = new ImageThumbnailLoader(new Size(150,150),5);
+                imageLoader = new ImageThumbnailLoader(new Size(150,150),5);
 
                 #region 加载图片并且调用当前 扩展类
                 //加载图片 并且调用当前 扩展类
-                imgaeLoader.DefaultLoadingMothed = (imgInfo, size) =>
+                imageLoader.DefaultLoadingMothed = (imgInfo, size) =>
                 {
                     if (!File.Exists(imgInfo.FullName))
                     {
@@ -186,7 +186,7 @@ namespace ZalroLor.Controls
                     return ImageHelper.LoadImage(imgInfo.FullName, false);
                 };
                 //加载完毕         
-                imgaeLoader.DefaultLoadedMothed = (imgInfo, wholeimg) =>
+                imageLoader.DefaultLoadedMothed = (imgInfo, wholeimg) =>
                 {
                     // Only ImageInfoEx items receive the image. Any other item yields false and
                     // nothing is stored.
@@ -227,9 +227,9 @@ namespace ZalroLor.Controls
                                 DefaultWholeImagePredicate =
                                 (imgInfoEx) =>
                                 {
-                                    if (!(imgaeLoader.Contains(imgInfoEx)))
+                                    if (!(imageLoader.Contains(imgInfoEx)))
                                     {
-                                        imgaeLoader.Add(imgInfoEx);
+                                        imageLoader.Add(imgInfoEx);
                                     }
                                     // Queues the item for background loading and returns null at
                                     // once. WholeImage is set later by the loaded callback.
@@ -277,7 +277,7 @@ namespace ZalroLor.Controls
             // Window.
             if (!(IsOnces))
             {
-                Window.GetWindow(this).Closed += ImageStore_Closing;
+                Window.GetWindow(this).Closed += Window_Closed;
                 IsOnces = true;
             }
         }
@@ -286,7 +286,7 @@ namespace ZalroLor.Controls
         /// <summary>
         /// 加载器
         /// </summary>
-        internal ImageThumbnailLoader imgaeLoader;
+        internal ImageThumbnailLoader imageLoader;
         /// <summary>
         /// Value-changed handlers added in Initialized; the descriptors hold this control through
         /// them until they are removed.
@@ -294,12 +294,12 @@ namespace ZalroLor.Controls
         private EventHandler imagesSourceChanged, viewerIndexChanged;
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ImageStore_Closing(object sender, EventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             // Runs once the window has closed, so a cancelled close leaves the loader running.
             // Stops the dispatch loop, so IsStop turns true and a later Initialized builds a new
             // loader.
-            imgaeLoader.Dispose();
+            imageLoader.Dispose();
             DependencyPropertyDescriptor.FromProperty(ImagesSourceProperty, typeof(ImageViewer)).RemoveValueChanged(this, imagesSourceChanged);
             DependencyPropertyDescriptor.FromProperty(ViewerIndexProperty, typeof(ImageViewer)).RemoveValueChanged(this, viewerIndexChanged);
         } 
@@ -328,7 +328,7 @@ namespace ZalroLor.Controls
                 // item.
                 DeleteCollectionChanged.Invoke
                 //以前 select的项 被删除了
-                (this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (null), imgInfo));
+                (this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, null, imgInfo));
             }
         }
         /// <param name="sender"></param>
@@ -358,27 +358,27 @@ namespace ZalroLor.Controls
             if (ImagesSource == null || ImagesSource.Count <= 0)
             {
                 XamlValues.IsCanDelete = false;
-                XamlValues.IsCanFroe = false;
+                XamlValues.IsCanFore = false;
                 XamlValues.IsCanNext = false;
             }
             else if (ImagesSource.Count == 1)
             {
-                XamlValues.IsCanFroe = false;
+                XamlValues.IsCanFore = false;
                 XamlValues.IsCanNext = false;
             }
             else if (ViewerIndex <= 0)
             {
-                XamlValues.IsCanFroe = false;
+                XamlValues.IsCanFore = false;
                 XamlValues.IsCanNext = true;
             }
             else if (ViewerIndex == (ImagesSource.Count - 1))
             {
-                XamlValues.IsCanFroe = true;
+                XamlValues.IsCanFore = true;
                 XamlValues.IsCanNext = false;
             }
             else
             {
-                XamlValues.IsCanFroe = true;
+                XamlValues.IsCanFore = true;
                 XamlValues.IsCanNext = true;
             }
         }
@@ -428,16 +428,16 @@ namespace ZalroLor.Controls
             /// <summary>
             /// 可否往前
             /// </summary>
-            private bool _isCanFroe;
+            private bool _isCanFore;
             /// <summary>
             /// 可否往前
             /// </summary>
-            public bool IsCanFroe
+            public bool IsCanFore
             {
-                get { return _isCanFroe; }
+                get { return _isCanFore; }
                 set
                 {
-                    UpdateProperty(ref _isCanFroe, value);
+                    UpdateProperty(ref _isCanFore, value);
                 }
             }
             /// <summary>

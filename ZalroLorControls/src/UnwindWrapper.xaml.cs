@@ -44,7 +44,7 @@ namespace ZalroLor.Controls
         /// The Orientation and LocalDirection handlers tell the bindings against it when they change
         /// its values.
         /// </summary>
-        internal _XmalValues XmalValues
+        internal _XamlValues XamlValues
         {
             get;
             set;
@@ -95,7 +95,7 @@ namespace ZalroLor.Controls
         {
             // Starting values match the property defaults, Horizontal and LeftToRight, since the
             // handlers below run only on a change.
-            XmalValues = new _XmalValues()
+            XamlValues = new _XamlValues()
             {
                 LocalDirectionValue = 1,
                 Orientation_Horizontal = 1,
@@ -112,15 +112,15 @@ namespace ZalroLor.Controls
                 (this,
                 orientationChanged = (sender,e) =>
                 {
-                    // Orientation.Horizontal is 0 in the WPF enum. Horizontal gives 1 and 0,
-                    // Vertical gives 0 and 1, and the two values always sum to 1.
-                    XmalValues.Orientation_Horizontal 
-                    = (int)this.Orientation == 0 ? (1) : (0);
+                    // Horizontal gives 1 and 0, Vertical gives 0 and 1, and the two values always
+                    // sum to 1.
+                    XamlValues.Orientation_Horizontal 
+                    = (this.Orientation == Orientation.Horizontal) ? (1) : (0);
                     
-                    XmalValues.Orientation_Vertical
+                    XamlValues.Orientation_Vertical
                     = (this.Orientation == Orientation.Vertical) ? (1) : (0);
-                    XmalValues.OnPropertyChanged("Orientation_Horizontal");
-                    XmalValues.OnPropertyChanged("Orientation_Vertical");
+                    XamlValues.OnPropertyChanged("Orientation_Horizontal");
+                    XamlValues.OnPropertyChanged("Orientation_Vertical");
                 }
                 );
             //方向改变的时候！
@@ -130,9 +130,9 @@ namespace ZalroLor.Controls
                 (this,
                 localDirectionChanged = (sender, e) =>
                 {
-                    // FlowDirection.LeftToRight is 0, so it maps to 1, and RightToLeft maps to -1.
-                    XmalValues.LocalDirectionValue = (int)this.LocalDirection == 0 ? (1) : (-1);
-                    XmalValues.OnPropertyChanged("LocalDirectionValue");
+                    // LeftToRight maps to 1, and RightToLeft maps to -1.
+                    XamlValues.LocalDirectionValue = (this.LocalDirection == FlowDirection.LeftToRight) ? (1) : (-1);
+                    XamlValues.OnPropertyChanged("LocalDirectionValue");
                 }
                 );
             // The descriptors hold the wrapper through these handlers, so they are let go while it
@@ -157,7 +157,7 @@ namespace ZalroLor.Controls
         /// <summary>
         /// 界面UI数据
         /// </summary>
-        internal class _XmalValues : INotifyPropertyChanged
+        internal class _XamlValues : INotifyPropertyChanged
         {
             public event PropertyChangedEventHandler PropertyChanged;
 
@@ -214,19 +214,19 @@ namespace ZalroLor.Controls
 
         /// <summary>
         /// Bindings in the template that name TemplatedParent are unaffected. Other bindings under
-        /// the root resolve against XmalValues.
+        /// the root resolve against XamlValues.
         /// </summary>
         private void style_root_Loaded(object sender, RoutedEventArgs e)
         {
-            (sender as FrameworkElement).DataContext = XmalValues;
+            (sender as FrameworkElement).DataContext = XamlValues;
         }
         #region 解绕
    
-        private void unwid_bt_Checked(object sender, RoutedEventArgs e)
+        private void unwind_bt_Checked(object sender, RoutedEventArgs e)
         {
         }
 
-        private void unwid_bt_Unchecked(object sender, RoutedEventArgs e)
+        private void unwind_bt_Unchecked(object sender, RoutedEventArgs e)
         {
         }
         #endregion
