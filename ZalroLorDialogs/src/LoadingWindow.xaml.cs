@@ -40,7 +40,7 @@ namespace ZalroLor.Dialogs
             {
                 // The callback runs on a thread-pool thread, so it must not touch this window's
                 // controls directly.
-                this.Callback.BeginInvoke(OnComplate, null);
+                this.Callback.BeginInvoke(OnComplete, null);
             }
         }
 
@@ -48,7 +48,7 @@ namespace ZalroLor.Dialogs
         /// Called on the pool thread when the callback finishes, even if it threw, so closing has
         /// to be marshalled to the UI thread. EndInvoke hands on what the callback threw.
         /// </summary>
-        void OnComplate(IAsyncResult ar)
+        void OnComplete(IAsyncResult ar)
         {
             try
             {

@@ -31,20 +31,20 @@ namespace ZalroLor.Dialogs
         /// </summary>
         public static void ShowLoading(Window owner, Action callback, string loadText = "加载中")
         {
-            var windos = new LoadingWindow();
-            windos.Callback = callback;
+            var loadingWindow = new LoadingWindow();
+            loadingWindow.Callback = callback;
             if (WindowMethods.IsValidWindow(owner))
             {
-                windos.Owner = owner;
+                loadingWindow.Owner = owner;
                 // Set before showing, since the start location is read when the window is placed.
-                windos.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                loadingWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
            
-            windos.LoadText = loadText;
-            windos.ShowDialog();
-            if (windos.CallbackError != null)
+            loadingWindow.LoadText = loadText;
+            loadingWindow.ShowDialog();
+            if (loadingWindow.CallbackError != null)
             {
-                ExceptionDispatchInfo.Capture(windos.CallbackError).Throw();
+                ExceptionDispatchInfo.Capture(loadingWindow.CallbackError).Throw();
             }
         }
 

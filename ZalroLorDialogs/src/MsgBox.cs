@@ -43,7 +43,7 @@ namespace ZalroLor.Dialogs
         private static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button,
             BitmapImage textIco, bool IsShowDialog, TimeSpan keepTimeSpan)
         {
-            MsgBoxWindow msgBoxWin = new MsgBoxWindow(new MsgBoxWindow.MsgBoxInfomation()
+            MsgBoxWindow msgBoxWin = new MsgBoxWindow(new MsgBoxWindow.MsgBoxInformation()
             {
                 Button = button,
                 Caption = caption,

@@ -19,9 +19,9 @@ namespace ZalroLor.Dialogs
 
         public MessageBoxResult MsgBoxResult { get; protected set; }
 
-        private MsgBoxInfomation MsgBoxInfo { get; set; }
+        private MsgBoxInformation MsgBoxInfo { get; set; }
 
-        public MsgBoxWindow(MsgBoxInfomation msgBoxInfo)
+        public MsgBoxWindow(MsgBoxInformation msgBoxInfo)
         {
             InitializeComponent();
 
@@ -79,7 +79,7 @@ namespace ZalroLor.Dialogs
         }
 
 
-        internal class MsgBoxInfomation
+        internal class MsgBoxInformation
         {
             public string MessageBoxText { get; set; }
             public string Caption { get; set; }

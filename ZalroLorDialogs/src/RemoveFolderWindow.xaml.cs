@@ -158,7 +158,7 @@ namespace ZalroLor.Dialogs
 
                     // This is only a capacity hint of ten entries per folder; the lists still grow
                     // as needed.
-                    this.setListCapait(srcDirs.Count * 10);
+                    this.SetListCapacity(srcDirs.Count * 10);
                     int srcPathLength = souDirFullPath.Length;
                     foreach (var dirPath in srcDirs)
                     {
@@ -181,7 +181,7 @@ namespace ZalroLor.Dialogs
         public RemoveFolderWindow( string[] srcFileFullNames, string[] tagerFileFullNames)
             : this()
         {
-            this.setListCapait(srcFileFullNames.Length);
+            this.SetListCapacity(srcFileFullNames.Length);
             this.UnCompletedFilePath.AddRange(FilePathInfo.GetRange(srcFileFullNames, tagerFileFullNames));
         }
 
@@ -196,7 +196,7 @@ namespace ZalroLor.Dialogs
             {
                 throw new Exception("无效参数");
             }
-            this.setListCapait(srcFileFullNames.Length);
+            this.SetListCapacity(srcFileFullNames.Length);
             this.UnCompletedFilePath.AddRange(FilePathInfo.GetRange(srcFileFullNames, srcFileFullNames));
             this.DefaultMoveTagerPath = defaultMoveTagerPath;
         }
@@ -239,11 +239,11 @@ namespace ZalroLor.Dialogs
         /// </summary>
         public bool IsClose { get; set; }
 
-        private void setListCapait(int capacit)
+        private void SetListCapacity(int capacity)
         {
-            this.ExceptionFilePath.Capacity = capacit;
-            this.CompleteFilePath.Capacity = capacit;
-            this.UnCompletedFilePath.Capacity = capacit;
+            this.ExceptionFilePath.Capacity = capacity;
+            this.CompleteFilePath.Capacity = capacity;
+            this.UnCompletedFilePath.Capacity = capacity;
         }
 
         DispatcherTimer _timer = new DispatcherTimer();
@@ -357,7 +357,7 @@ namespace ZalroLor.Dialogs
         {
             // IsBusy is already false here, so Window_Closing does not block this close. A modal
             // window is closed by setting DialogResult.
-            if (ZalroLor.Methods.WindowInvolved.IsModelWindow(this))
+            if (WindowInvolved.IsModelWindow(this))
             {
                 this.DialogResult = true;
             }
