@@ -32,17 +32,17 @@ namespace ZalroLor
             // otherwise valid certificate.
             if (sslPolicyErrors != SslPolicyErrors.None) return false;
 
-            DateTime dt0 = DateTime.Now;
-            string str = certificate.GetExpirationDateString();
-            DateTime dt1 = Convert.ToDateTime(str);
+            DateTime now = DateTime.Now;
+            string expirationText = certificate.GetExpirationDateString();
+            DateTime expiration = Convert.ToDateTime(expirationText);
             // Compared in local time because the expiry string is parsed as local time; a parse
             // failure throws out of the callback.
-            if (dt0 > dt1) return false;
+            if (now > expiration) return false;
 
-            string cer = certificate.Subject;
+            string subject = certificate.Subject;
             // The subject only has to contain the host text somewhere, so the match is a substring
             // test, not an exact name.
-            if (cer.IndexOf("www.vendor.example") < 0) return false;
+            if (subject.IndexOf("www.vendor.example") < 0) return false;
 
             return true;
         }
@@ -50,10 +50,9 @@ namespace ZalroLor
 
         public static ClientInfo[] GetLANServer()
         {
-            List<ClientInfo> arr = new List<ClientInfo>(2);
+            List<ClientInfo> servers = new List<ClientInfo>(2);
 
-            string url = ApiUri;
-            HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
+            HttpWebRequest req = WebRequest.Create(ApiUri) as HttpWebRequest;
             WebResponse rp = req.GetResponse();
             if (rp != null)
             {
@@ -66,26 +65,26 @@ namespace ZalroLor
                         string line;
                         while ( (line = r.ReadLine() ) != null)
                         {
-                            string[] strArray = line.Split('&');
+                            string[] pairs = line.Split('&');
                             ClientInfo item = new ClientInfo();
                             // Every returned entry is tagged "Server" and added before its fields
                             // are parsed, so a line with no known keys still yields an entry with
                             // LANPort "0".
                             item.HDKEY = "Server";
-                            arr.Add(item);
-                            foreach(string str in strArray)
+                            servers.Add(item);
+                            foreach(string pair in pairs)
                             {
-                                string[] s1 = str.Split('=');
+                                string[] keyValue = pair.Split('=');
                                 // Pairs without exactly one '=' are skipped, so a value that
                                 // itself contains '=' is dropped and the field keeps its default.
-                                if (s1.Length == 2)
+                                if (keyValue.Length == 2)
                                 {
-                                    switch (s1[0])
+                                    switch (keyValue[0])
                                     {
-                                        case "LANIP": item.LANIP = s1[1]; break;
-                                        case "LANPort": item.LANPort = s1[1]; break;
-                                        case "ComputerName": item.ComputerName = s1[1]; break;
-                                        case "ServiceName": item.AppName = s1[1]; break;
+                                        case "LANIP": item.LANIP = keyValue[1]; break;
+                                        case "LANPort": item.LANPort = keyValue[1]; break;
+                                        case "ComputerName": item.ComputerName = keyValue[1]; break;
+                                        case "ServiceName": item.AppName = keyValue[1]; break;
                                     }
                                 }
                             }
@@ -93,7 +92,7 @@ namespace ZalroLor
                     }
                 }
             }
-            return arr.ToArray();
+            return servers.ToArray();
         }
 
         public static bool SetLANServer(ClientInfo remoteServerInfo)
