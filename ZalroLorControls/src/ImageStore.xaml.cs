@@ -949,7 +949,7 @@ namespace ZalroLor.Controls
 
             }
 
-            public void SetFullName(string path)
+            public new void SetFullName(string path)
             {
                 base.SetFullName(path);
             }
